@@ -188,7 +188,7 @@ namespace ZipDeCompressor
                             }
                             listFileNames.Add(targetFileName);
 
-                            byte[] data = new byte[entry.Size];
+                            byte[] data = new byte[4096];
                             using (FileStream fileStream1 = File.Create(targetFileName))
                             {
                                 StreamUtils.Copy(inputStream, fileStream1, data);
