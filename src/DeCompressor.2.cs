@@ -25,7 +25,7 @@ namespace ZipDeCompressor
             ZipOutputStream outZipStream = new ZipOutputStream(File.Create(targetFileName));
             try
             {
-                ZipEntry entry = new ZipEntry("File{0}");
+                ZipEntry entry = new ZipEntry("File0");
                 outZipStream.PutNextEntry(entry);
                 outZipStream.Write(bytes, 0, bytes.Length);
                 outZipStream.CloseEntry();
@@ -71,7 +71,7 @@ namespace ZipDeCompressor
             catch (Exception ex)
             {
                 bret = false;
-                outZipStream.CloseEntry();
+                outZipStream.Finish();
                 outZipStream.Close();
                 return bret;
             }
@@ -137,7 +137,7 @@ namespace ZipDeCompressor
                 }
                 catch (Exception ex)
                 {
-                    outZipStream.CloseEntry();
+                    outZipStream.Finish();
                     outZipStream.Close();
                     return false;
                 }
@@ -195,8 +195,14 @@ namespace ZipDeCompressor
                     {
                         throw new IOException("Zip entry lies outside the target directory: " + entry.Name);
                     }
+                    Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+                    if (entry.IsDirectory)
+                    {
+                        entry = inpZipStream.GetNextEntry();
+                        continue;
+                    }
                     listFileNames.Add(fileName);
-                    byte[] buffer = new byte[entry.Size];
+                    byte[] buffer = new byte[4096];
                     using (FileStream strmFile = File.Create(fileName))
                     {
                         ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(inpZipStream, strmFile, buffer);

@@ -17,7 +17,7 @@ namespace ZipDeCompressor
                 {
                     try
                     {
-                        var entry = new ZipEntry("File{0}");
+                        var entry = new ZipEntry("File0");
 
                         outputStream.SetLevel(CompressionLevel);
                         outputStream.PutNextEntry(entry);
@@ -185,6 +185,11 @@ namespace ZipDeCompressor
                             if (!fullTargetFileName.StartsWith(baseDirectory, StringComparison.Ordinal))
                             {
                                 throw new IOException($"Entry '{entry.Name}' is outside the target directory.");
+                            }
+                            Directory.CreateDirectory(Path.GetDirectoryName(fullTargetFileName));
+                            if (entry.IsDirectory)
+                            {
+                                continue;
                             }
                             listFileNames.Add(targetFileName);
 

@@ -78,6 +78,21 @@ namespace ZipDeCompressor.Tests
         }
 
         [Fact]
+        public void FolderEntriesAndSubfoldersAreRestored()
+        {
+            using (var outputStream = new ZipOutputStream(File.Create(PathOf("folders.zip"))))
+            {
+                outputStream.PutNextEntry(new ZipEntry("dir/"));
+                outputStream.PutNextEntry(new ZipEntry("dir/sub/c.txt"));
+                outputStream.Write(Encoding.UTF8.GetBytes("nested"));
+            }
+            string target = Directory.CreateDirectory(PathOf("out")).FullName;
+
+            Assert.True(DeCompressor.DecompressToDirectory(PathOf("folders.zip"), target, out List<string> names));
+            Assert.Equal("nested", File.ReadAllText(Assert.Single(names)));
+        }
+
+        [Fact]
         public void CompressionLevelIsAppliedAndChecked()
         {
             byte[] bytes = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("<item>compressible</item>", 400)));
