@@ -193,10 +193,10 @@ namespace ZipDeCompressor
                             }
                             listFileNames.Add(targetFileName);
 
-                            byte[] data = new byte[4096];
-                            using (FileStream fileStream1 = File.Create(targetFileName))
+                            byte[] buffer = new byte[4096];
+                            using (FileStream targetFileStream = File.Create(targetFileName))
                             {
-                                StreamUtils.Copy(inputStream, fileStream1, data);
+                                StreamUtils.Copy(inputStream, targetFileStream, buffer);
                             }
                         }
                         return true;
